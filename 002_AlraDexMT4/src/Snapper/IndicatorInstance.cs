@@ -238,7 +238,7 @@ namespace AlraDex.MT4.Snapper
                     // tool tip for date and time
                     var contextToolTip = new ToolTip();
                     contextToolTip.InitialDelay = 0;
-                    contextToolTip.AutoPopDelay = 0;
+                    contextToolTip.AutoPopDelay = 5000;
                     // Tooltip is the filename with underscores as spaces and no extension.
                     contextToolTip.SetToolTip(container.pictureBox, ParseFilename(file.Name));
                 }
@@ -321,7 +321,7 @@ namespace AlraDex.MT4.Snapper
 
                 try
                 {
-                    bmp.Save(_screenshotsFilesPath + "\\" + fileName, ImageFormat.Png);
+                    bmp.Save(Path.Combine(_screenshotsFilesPath, fileName), ImageFormat.Png);
                 }
                 catch (Exception e)
                 {

@@ -12,9 +12,9 @@ namespace AlraDex.MT4.Common.Models
 
     public class Tick
     {
-        [PrimaryKey]
+        [Indexed]
         public string Symbol { get; set; }
-        [PrimaryKey]
+        [Indexed]
         public DateTime TimeStamp { get; set; }
         public DateTime MinuteTimeStamp { get; set; }
         public double Ask { get; set; }

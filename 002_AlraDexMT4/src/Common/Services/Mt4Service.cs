@@ -285,7 +285,7 @@ namespace AlraDex.MT4.Common.Services
                                 bar.Low = binReader.ReadDouble();
                                 bar.High = binReader.ReadDouble();
                                 bar.Close = binReader.ReadDouble();
-                                bar.Volume = binReader.ReadUInt64();
+                                bar.Volume = Convert.ToUInt64(binReader.ReadDouble());
                             }
 
                             if (historyFileHeader.Version == 401)

@@ -1,0 +1,33 @@
+namespace AlraDex.MT4.Common
+{
+    public enum ChartType
+    {
+        Time,
+        Range,
+        Renko,
+        TickVolume,
+    }
+
+    public enum TransactionType
+    {
+        Trade,
+    }
+
+    /// <summary>
+    /// MQL4's operation codes.
+    /// </summary>
+    public enum OrderType
+    {
+        OP_BUY = 0,
+        OP_SELL = 1,
+    }
+
+    public enum ResponseCode
+    {
+        NoError,
+    }
+}
+
+namespace AlraDex.MT4.Common.Enums
+{
+}

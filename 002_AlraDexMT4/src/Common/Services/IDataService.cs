@@ -1,0 +1,6 @@
+namespace AlraDex.MT4.Common.Services
+{
+    public interface IDataService
+    {
+    }
+}
