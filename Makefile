@@ -24,7 +24,7 @@ build: deps stubs/user32/libuser32.so
 	dotnet build AlraDex.slnx
 
 test: build
-	cd tests/$(BIN) && xvfb-run -a -s "-screen 0 1024x768x24" $(RUN) mono $(XUNIT) Tests.dll -parallel none
+	cd tests/$(BIN) && xvfb-run -a -s "-screen 0 1024x768x24" $(RUN) mono $(XUNIT) Tests.dll -parallel none -noshadow
 
 transport-example: build
 	mkdir -p $(FOLDER) && cd $(FOLDER) && $(RUN) mono $(CURDIR)/examples/TransportExample/$(BIN)/TransportExample.exe $(SYMBOL) $(FROM) $(TO) $(FOLDER)

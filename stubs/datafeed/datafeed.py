@@ -37,7 +37,8 @@ def load(path):
 
 class Handler(http.server.BaseHTTPRequestHandler):
     def do_GET(self):
-        print(self.path, flush=True)
+        sys.stdout.write(self.path + "\n")
+        sys.stdout.flush()
         match = URL.match(urlparse(self.path).path)
         if not match or match.group(1) not in self.server.symbols:
             self.send_error(404)
@@ -55,6 +56,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
 
 def main():
+    # The downloader asks for a day's hours all at once.
+    http.server.ThreadingHTTPServer.request_queue_size = 64
     server = http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[2]) if len(sys.argv) > 2 else 0), Handler)
     server.hours, server.symbols = load(sys.argv[1])
     print(server.server_address[1], flush=True)

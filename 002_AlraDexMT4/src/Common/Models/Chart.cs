@@ -297,14 +297,14 @@ namespace AlraDex.MT4.Common.Models
                         // Breaking here leaves the live bar closed at the boundary without opening
                         // a new one.
                         if (exitAtFirstCloseBar && Bars.Count() > barCount) { break; }
-                        AddBar(LiveBar.PreviousBar.Close, tick.Volume, tick.TimeStamp);
+                        AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
                     }
                     while (tick.Bid <= LiveBar.High - RangeSize)
                     {
                         LiveBar.Close = LiveBar.High - RangeSize;
                         LiveBar.Low = LiveBar.Close;
                         if (exitAtFirstCloseBar && Bars.Count() > barCount) { break; }
-                        AddBar(LiveBar.PreviousBar.Close, tick.Volume, tick.TimeStamp);
+                        AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
                     }
                     if (tick.Bid > LiveBar.High) LiveBar.High = tick.Bid;
                     if (tick.Bid < LiveBar.Low) LiveBar.Low = tick.Bid;
