@@ -94,6 +94,7 @@ namespace Tests
 
         public void Dispose()
         {
+            if (_process.HasExited) return;
             _process.Kill();
             _process.WaitForExit();
         }

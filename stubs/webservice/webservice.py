@@ -18,8 +18,19 @@ PRODUCTS = os.path.join(os.path.dirname(os.path.abspath(__file__)), "products.js
 
 
 class Handler(http.server.BaseHTTPRequestHandler):
+    def body(self):
+        if self.headers.get("Transfer-Encoding", "").lower() != "chunked":
+            return self.rfile.read(int(self.headers.get("Content-Length", 0)))
+        data = b""
+        while True:
+            size = int(self.rfile.readline().split(b";")[0], 16)
+            data += self.rfile.read(size)
+            self.rfile.readline()
+            if size == 0:
+                return data
+
     def do_POST(self):
-        request = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))) or b"{}")
+        request = json.loads(self.body() or b"{}")
         path = urlparse(self.path).path
         if path == "/services/CheckForUpdates":
             with open(PRODUCTS) as f:
