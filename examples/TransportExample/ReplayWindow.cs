@@ -24,7 +24,7 @@ namespace TransportExample
         {
             _chart = chart;
             Text = "Replay " + chart.Symbol.Name;
-            ClientSize = new Size(420, 120);
+            ClientSize = new Size(560, 120);
             Controls.Add(Transport);
             Controls.Add(LabelBars);
             Transport.dateTimeFrom.Value = chart.BuildBarsToDateTime;
