@@ -1,3 +1,5 @@
+// Stand-in for a MetaTrader 4 chart window: a window titled like one, whose panel is the chart's
+// frame that the indicator attaches to, and which it leaves when the window closes.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -7,8 +9,6 @@ using AlraDex.MT4.Snapper;
 namespace SnapperHost
 {
     /// <summary>
-    /// Stands in for a terminal chart: a window titled like one, whose panel is the chart's frame
-    /// that the indicator attaches to, and which it leaves when the window closes.
     /// Start: SnapperHost SYMBOL PERIOD_MINUTES SCREENSHOTS_FOLDER CORNER
     /// </summary>
     public class ChartWindow : Form
