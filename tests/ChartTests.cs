@@ -130,18 +130,20 @@ namespace Tests
         [Fact]
         public void ReplayBuildsUpToTheCutoffAndMovesWithTheTransport()
         {
-            var seconds = Enumerable.Range(0, 60).Select(i => 10 + i * 10).ToArray();
+            var seconds = Enumerable.Range(0, 60).Select(i => 5 + i * 10).ToArray();
             var chart = Chart(ChartType.Time, 1, seconds, seconds.Select(s => 1 + s / 100000.0).ToArray());
-            chart.Start(true, Ten.AddSeconds(130));
+            chart.Start(true, Ten.AddSeconds(125));
             Assert.Equal(3, chart.Bars.Count);
-            Assert.Equal(Ten.AddSeconds(130), chart.LiveBar.LastTickTimeStamp);
+            Assert.Equal(Ten.AddSeconds(125), chart.LiveBar.LastTickTimeStamp);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.StartStop);
             Assert.True(chart.IsPlaying);
             Ui.WaitFor(() => chart.Bars.Count >= 4);
-            Assert.True(chart.BuildBarsToDateTime > Ten.AddSeconds(150));
+            Assert.True(chart.BuildBarsToDateTime > Ten.AddSeconds(145));
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.StartStop);
             Assert.False(chart.IsPlaying);
             Thread.Sleep(200);
+            // Each bar holds its ticks once, though a timer build stopped just after its first tick.
+            Assert.All(chart.Bars, bar => Assert.Equal((ulong)chart.Symbol.Ticks.Count(t => t.MinuteTimeStamp == bar.MinuteTimeStamp && t.TimeStamp <= chart.LastTickAdded.TimeStamp) * 2, bar.Volume));
             var count = chart.Bars.Count;
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.ForwardBar);
             Assert.Equal(count + 1, chart.Bars.Count);
@@ -154,12 +156,31 @@ namespace Tests
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.SetDateTime, Ten.AddSeconds(70));
             Assert.Equal(2, chart.Bars.Count);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.SetDateTime);
-            Assert.Equal(11, chart.Bars.Count);
+            Assert.Equal(10, chart.Bars.Count);
             chart.Start(false);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.StartStop);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.BackBar);
             Assert.False(chart.IsPlaying);
-            Assert.Equal(11, chart.Bars.Count);
+            Assert.Equal(10, chart.Bars.Count);
+
+            // A Range chart replayed bar by bar, or played, ends with the bars of a one-shot build;
+            // each tick moves less than the range, so it closes at most one bar.
+            var bids = Enumerable.Range(0, 60).Select(i => 1 + Math.Abs(i % 20 - 10) * 0.0002).ToArray();
+            var oneShot = Chart(ChartType.Range, 0.0005, seconds, bids);
+            oneShot.Start(false);
+            var stepped = Chart(ChartType.Range, 0.0005, seconds, bids);
+            stepped.Start(true, Ten.AddSeconds(5));
+            for (var i = 0; i < 60 && stepped.LastTickAdded.TimeStamp < Ten.AddSeconds(595); i++)
+                stepped.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.ForwardBar);
+            var played = Chart(ChartType.Range, 0.0005, seconds, bids);
+            played.Start(true, Ten.AddSeconds(5));
+            played.ReplaySpeed = 300;
+            played.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.StartStop);
+            Ui.WaitFor(() => played.LastTickAdded.TimeStamp == Ten.AddSeconds(595));
+            played.StopReplay();
+            foreach (var replayed in new[] { stepped, played })
+                Assert.Equal(oneShot.Bars.Select(b => new object[] { b.StartTime, b.Open, b.High, b.Low, b.Close, b.Volume }),
+                    replayed.Bars.Select(b => new object[] { b.StartTime, b.Open, b.High, b.Low, b.Close, b.Volume }));
         }
     }
 }

@@ -27,7 +27,7 @@ def load(path):
             symbol, time, ask, bid, ask_volume, bid_volume = row
             t = datetime.fromisoformat(time)
             hour = t.replace(minute=0, second=0, microsecond=0)
-            ms = int((t - hour).total_seconds() * 1000)
+            ms = round((t - hour).total_seconds() * 1000)
             symbols.add(symbol)
             hours[(symbol, hour)].append(struct.pack(">III2f", ms, round(float(ask) * 100000),
                                                      round(float(bid) * 100000),

@@ -241,6 +241,7 @@ namespace AlraDex.MT4.Common.Models
                 {
                     AddBar(tick.Bid, tick.Volume, RoundDown(tick.TimeStamp, TimeSpan.FromMinutes(PeriodMinutes)));
                 }
+                LiveBar.LastTickTimeStamp = tick.TimeStamp;
                 lastTick = tick;
             }
             return lastTick;
@@ -294,22 +295,23 @@ namespace AlraDex.MT4.Common.Models
                     {
                         LiveBar.Close = LiveBar.Low + RangeSize;
                         LiveBar.High = LiveBar.Close;
-                        // Breaking here leaves the live bar closed at the boundary without opening
+                        // Returning here leaves the live bar closed at the boundary without opening
                         // a new one.
-                        if (exitAtFirstCloseBar && Bars.Count() > barCount) { break; }
+                        if (exitAtFirstCloseBar && Bars.Count() > barCount) { return lastTick; }
                         AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
                     }
                     while (tick.Bid <= LiveBar.High - RangeSize)
                     {
                         LiveBar.Close = LiveBar.High - RangeSize;
                         LiveBar.Low = LiveBar.Close;
-                        if (exitAtFirstCloseBar && Bars.Count() > barCount) { break; }
+                        if (exitAtFirstCloseBar && Bars.Count() > barCount) { return lastTick; }
                         AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
                     }
                     if (tick.Bid > LiveBar.High) LiveBar.High = tick.Bid;
                     if (tick.Bid < LiveBar.Low) LiveBar.Low = tick.Bid;
                     LiveBar.Close = tick.Bid;
                     LiveBar.Volume += tick.Volume;
+                    LiveBar.LastTickTimeStamp = tick.TimeStamp;
                 }
                 else
                 {
