@@ -13,14 +13,20 @@ XUNIT = $(or $(NUGET_PACKAGES),$(HOME)/.nuget/packages)/xunit.runner.console/2.9
 
 deps:
 	@command -v mono >/dev/null && command -v xvfb-run >/dev/null && command -v xauth >/dev/null && \
-	command -v gcc >/dev/null && command -v xdotool >/dev/null && [ -e /usr/include/X11/Xlib.h ] || \
+	command -v gcc >/dev/null && command -v xdotool >/dev/null && command -v openssl >/dev/null && [ -e /usr/include/X11/Xlib.h ] || \
 	{ apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends \
-	  mono-complete xvfb xauth gcc libc6-dev libx11-dev xdotool python3; }
+	  mono-complete xvfb xauth gcc libc6-dev libx11-dev xdotool python3 openssl; }
 
 stubs/user32/libuser32.so: stubs/user32/user32.c
 	gcc -shared -fPIC -O2 -Wall -o $@ $< -lX11 -lpthread
 
-build: deps stubs/user32/libuser32.so
+# The web service stand-in's certificate for the update address, trusted by Mono for this user.
+stubs/webservice/alradex.example.pem:
+	openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=alradex.example \
+	  -addext subjectAltName=DNS:alradex.example -keyout stubs/webservice/key.pem -out $@
+
+build: deps stubs/user32/libuser32.so stubs/webservice/alradex.example.pem
+	cert-sync --user stubs/webservice/alradex.example.pem >/dev/null
 	dotnet build AlraDex.slnx
 
 test: build
@@ -38,5 +44,5 @@ chart-example: build
 datafeed:
 	python3 stubs/datafeed/datafeed.py examples/ticks.csv $(DATAFEED_PORT)
 
-webservice:
+webservice: stubs/webservice/alradex.example.pem
 	python3 stubs/webservice/webservice.py

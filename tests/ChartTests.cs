@@ -78,8 +78,8 @@ namespace Tests
         {
             var chart = Chart(ChartType.TickVolume, 3, Enumerable.Range(1, 8).ToArray(), Enumerable.Range(1, 8).Select(i => 1 + i / 100.0).ToArray(), 9);
             chart.Start(false);
-            Assert.Equal(new ulong[] { 3, 3, 3, 2 }, chart.Bars.Select(b => b.Volume));
-            Assert.Equal(new[] { 1.01, 1.03, 1.05, 1.07 }, chart.Bars.Select(b => b.Open));
+            Assert.Equal(new ulong[] { 3, 3, 2 }, chart.Bars.Select(b => b.Volume));
+            Assert.Equal(new[] { 1.01, 1.04, 1.07 }, chart.Bars.Select(b => b.Open));
         }
 
         [Fact]
@@ -155,6 +155,10 @@ namespace Tests
             Assert.Equal(previous.LastTickTimeStamp, chart.BuildBarsToDateTime);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.SetDateTime, Ten.AddSeconds(70));
             Assert.Equal(2, chart.Bars.Count);
+            // At one bar there is none to step back to.
+            chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.BackBar);
+            chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.BackBar);
+            Assert.Single(chart.Bars);
             chart.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.SetDateTime);
             Assert.Equal(10, chart.Bars.Count);
             chart.Start(false);
@@ -174,8 +178,11 @@ namespace Tests
                 stepped.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.ForwardBar);
             var played = Chart(ChartType.Range, 0.0005, seconds, bids);
             played.Start(true, Ten.AddSeconds(5));
-            played.ReplaySpeed = 300;
             played.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.StartStop);
+            // Commands sent while it plays wait for the timer's build, and builds never overlap.
+            for (var i = 0; i < 300; i++, Thread.Sleep(i % 7))
+                played.TransportCommand(AlraDex.MT4.Common.Models.Chart.TransportCommandValue.SetDateTime, Ten.AddSeconds(i % 60 * 10));
+            played.ReplaySpeed = 300;
             Ui.WaitFor(() => played.LastTickAdded.TimeStamp == Ten.AddSeconds(595));
             played.StopReplay();
             foreach (var replayed in new[] { stepped, played })

@@ -65,6 +65,11 @@ namespace Tests
                 trade.Tick(time, c.Item2, c.Item3);
                 Assert.Equal(c.Item4, trade.ClosingComment);
                 Assert.Equal(time, trade.CloseDateTime);
+                // A stop loss and take profit of zero are not set.
+                trade = Trade(c.Item1);
+                trade.StopLoss = trade.TakeProfit = 0;
+                trade.Tick(time, c.Item2, c.Item3);
+                Assert.True(trade.IsOpenOrder);
             }
         }
 
@@ -88,6 +93,16 @@ namespace Tests
             sell.Tick(time, 1.1012, 1.1010);
             sell.OrderClose(time, 1, 0, 0, "");
             Assert.Equal(1.1012, sell.ClosePrice);
+
+            // A price beyond the slippage is a requote; fewer lots close only those.
+            var part = Trade(OrderType.OP_BUY);
+            part.Commission = 10;
+            part.Tick(time, 1.1012, 1.1010);
+            Assert.Equal(ResponseCode.Requote, part.OrderClose(time, 0.4, 1.1007, 2, "").ResponseCode);
+            Assert.True(part.IsOpenOrder);
+            var rest = part.OrderClose(time, 0.4, 1.1009, 2, "").Transaction;
+            Assert.Equal(new object[] { false, 0.4, 40.0, 4.0 }, new object[] { part.IsOpenOrder, part.LotSize, part.Amount, part.Commission });
+            Assert.Equal(new object[] { true, 0.6, part, 6.0 }, new object[] { rest.IsOpenOrder, rest.LotSize, rest.Parent, rest.Commission });
         }
 
         [Fact]

@@ -8,7 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Against the web service stand-in on 127.0.0.1:50190, which is also the proxy for the update address.
+    /// Against the web service stand-in on 127.0.0.1:50190, which is also the proxy for the update address,
+    /// https://alradex.example, and answers it over TLS only.
     /// </summary>
     public class ServerServiceTests : IDisposable
     {
@@ -17,12 +18,14 @@ namespace Tests
         public ServerServiceTests()
         {
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:50190");
+            Environment.SetEnvironmentVariable("https_proxy", "http://127.0.0.1:50190");
             Thread.Sleep(500);
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("http_proxy", null);
+            Environment.SetEnvironmentVariable("https_proxy", null);
             _webService.Dispose();
         }
 
@@ -44,9 +47,9 @@ namespace Tests
             _webService.Dispose();
             log = Logs.Length(Logs.Common);
             service.CheckForUpdates(1, 1.0);
-            var text = WaitForLog(log, "CheckForUpdate ResponseText=");
+            var text = WaitForLog(log, "CheckForUpdate failed");
             Assert.Contains("HttpRequestException: Connection refused", text);
-            Assert.Contains("CheckForUpdate ResponseText= Latest Version=0", text);
+            Assert.DoesNotContain("CheckForUpdate ResponseText=", text);
         }
 
         [Fact]

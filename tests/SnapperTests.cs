@@ -124,8 +124,10 @@ namespace Tests
             Open(0);
             Delete(Thumbnails()[0], "Cancel");
             Assert.Equal(new[] { Newer, Older }, Listed());
+            var before = Thumbnails();
             Delete(Thumbnails()[0], "OK");
             Ui.WaitFor(() => Strip().flowLayoutPanel.Controls.Count == 1);
+            Assert.All(before, thumbnail => Assert.True(Ui.Do(() => thumbnail.IsDisposed)));
             Assert.Equal(new[] { Older }, Listed());
             Assert.False(File.Exists(Path.Combine(_folder, Newer)));
         }
@@ -175,8 +177,10 @@ namespace Tests
         {
             var strip = Open(0);
             var handle = _window.Frame.Handle;
+            var timer = Field<System.Windows.Forms.Timer>("_hoverTimer");
             Ui.Do(() => Indicator.DeInit(handle));
             Assert.True(Ui.Do(() => strip.IsDisposed));
+            Assert.False(Ui.Do(() => timer.Enabled));
             var log = Logs.Length(Logs.Snapper);
             var files = Directory.GetFiles(_folder).Length;
             Ui.Do(() => Indicator.TakeScreenshot(handle));

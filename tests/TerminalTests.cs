@@ -64,7 +64,7 @@ namespace Tests
             Assert.Equal(Chart.StatusTextChangedEvent, changed);
             Assert.Equal(new[] { "2|a", "5|EURUSD,2", "3|hello", "1|EURUSD 5 1394668800 1394755200", "" },
                 Enumerable.Range(0, 5).Select(i => Mt4Service.PopMessage(stack, frame)));
-            Assert.Equal("", Mt4Service.PopMessage(stack, other));
+            Assert.Equal(new[] { "2|a", "" }, new[] { Mt4Service.PopMessage(stack, other), Mt4Service.PopMessage(stack, other) });
         }
 
         [Fact]

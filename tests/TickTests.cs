@@ -61,6 +61,15 @@ namespace Tests
             Assert.Equal(2, ticks.Count(t => t.TimeStamp == new DateTime(2014, 3, 13, 10, 0, 10)));
             _controller.LoadTicks("EURUSD", 2014, 3, 13, 2014, 3, 13);
             Assert.Equal(6, _controller.GetTicks("EURUSD", new DateTime(2014, 3, 13), new DateTime(2014, 3, 13)).Count);
+            // A reload whose downloads fail keeps the stored ticks.
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
+            _controller.LoadTicks("EURUSD", 2014, 3, 13, 2014, 3, 13);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + _datafeed.Port);
+            Assert.Equal(6, _controller.GetTicks("EURUSD", new DateTime(2014, 3, 13), new DateTime(2014, 3, 13)).Count);
+            // A yen pair's prices come in steps of 0.001.
+            _controller.LoadTicks("USDJPY", 2014, 3, 13, 2014, 3, 13);
+            tick = _controller.GetTicks("USDJPY", new DateTime(2014, 3, 13), new DateTime(2014, 3, 13)).Single();
+            Assert.Equal(new[] { 102.345, 102.335 }, new[] { Math.Round(tick.Ask, 3), Math.Round(tick.Bid, 3) });
             _controller.LoadTicks("XXXYYY", 2014, 3, 13, 2014, 3, 13);
             Assert.Empty(_controller.GetTicks("XXXYYY", new DateTime(2014, 3, 1), new DateTime(2014, 3, 31)));
         }

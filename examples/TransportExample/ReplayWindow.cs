@@ -28,7 +28,7 @@ namespace TransportExample
             Controls.Add(Transport);
             Controls.Add(LabelBars);
             Transport.dateTimeFrom.Value = chart.BuildBarsToDateTime;
-            Transport.buttonBack.Click += (sender, args) => { if (_chart.Bars.Count > 1) Command(Chart.TransportCommandValue.BackBar); };
+            Transport.buttonBack.Click += (sender, args) => Command(Chart.TransportCommandValue.BackBar);
             Transport.buttonStartStop.Click += (sender, args) => Command(Chart.TransportCommandValue.StartStop);
             Transport.buttonForward.Click += (sender, args) => Command(Chart.TransportCommandValue.ForwardBar);
             Transport.dateTimeFrom.ValueChanged += (sender, args) => Command(Chart.TransportCommandValue.SetDateTime, Transport.dateTimeFrom.Value);

@@ -4,9 +4,9 @@
 Serves GET /datafeed/<SYMBOL>/<YYYY>/<MM>/<DD>/<HH>h_ticks.bi5 (MM counts from 00 for January)
 from a CSV of ticks: symbol, time (YYYY-MM-DD HH:MM:SS[.fff]), ask, bid, ask volume, bid volume.
 Each hour is its ticks as 20-byte big-endian records (milliseconds since the hour, ask and bid in
-steps of 0.00001 as uint32, ask and bid volumes as float32) in an LZMA-alone stream; an hour
-without ticks is an empty body, a symbol not in the CSV is 404. Requests may come through it as an
-HTTP proxy, with the whole URL in the request line.
+steps of 0.00001, or 0.001 for a yen pair, as uint32, ask and bid volumes as float32) in an
+LZMA-alone stream; an hour without ticks is an empty body, a symbol not in the CSV is 404. Requests
+may come through it as an HTTP proxy, with the whole URL in the request line.
 
 Usage: datafeed.py TICKS.csv [PORT]   (port 0 picks a free one; it prints the port, then each URL)
 """
@@ -28,9 +28,10 @@ def load(path):
             t = datetime.fromisoformat(time)
             hour = t.replace(minute=0, second=0, microsecond=0)
             ms = round((t - hour).total_seconds() * 1000)
+            steps = 1000 if symbol.endswith("JPY") else 100000
             symbols.add(symbol)
-            hours[(symbol, hour)].append(struct.pack(">III2f", ms, round(float(ask) * 100000),
-                                                     round(float(bid) * 100000),
+            hours[(symbol, hour)].append(struct.pack(">III2f", ms, round(float(ask) * steps),
+                                                     round(float(bid) * steps),
                                                      float(ask_volume), float(bid_volume)))
     return hours, symbols
 

@@ -1,20 +1,23 @@
 #!/usr/bin/env python3
 """Stand-in for the maker's web service, for ServerService.
 
-POST services/CheckForUpdates: looks the ProductId up in products.json beside this file and answers
-UpdateAvailable (1) with its text and URL when its latest version is higher than the installed one,
-else None (0) with the latest version; an unknown product is 404 with Refused (2).
+POST services/CheckForUpdates, only over TLS: looks the ProductId up in products.json beside this
+file and answers UpdateAvailable (1) with its text and URL when its latest version is higher than the
+installed one, else None (0) with the latest version; an unknown product is 404 with Refused (2).
 POST services/ValidateProductLicence: always refuses (IsValid false, Refused). No key is valid.
-It listens on 127.0.0.1:50190, the licence address that the code names, and serves the update
-address too when Mono is pointed at it with http_proxy.
+It listens on 127.0.0.1:50190, the licence address that the code names. Pointed at with http_proxy and
+https_proxy, it is also the update address https://alradex.example: it answers CONNECT with TLS
+itself, under alradex.example.pem and key.pem beside this file (the Makefile makes them and adds the
+certificate to the user's Mono trust store).
 
 Usage: webservice.py [PORT]   (default 50190)
 """
-import http.server, json, os, sys
+import http.server, json, os, ssl, sys
 from urllib.parse import urlparse
 
 UPDATE_AVAILABLE, NONE, REFUSED = 1, 0, 2
-PRODUCTS = os.path.join(os.path.dirname(os.path.abspath(__file__)), "products.json")
+HERE = os.path.dirname(os.path.abspath(__file__))
+PRODUCTS = os.path.join(HERE, "products.json")
 
 
 class Handler(http.server.BaseHTTPRequestHandler):
@@ -29,10 +32,16 @@ class Handler(http.server.BaseHTTPRequestHandler):
             if size == 0:
                 return data
 
+    def do_CONNECT(self):
+        self.send_response(200)
+        self.end_headers()
+        self.close_connection = True
+        Handler(self.server.tls.wrap_socket(self.connection, server_side=True), self.client_address, self.server)
+
     def do_POST(self):
         request = json.loads(self.body() or b"{}")
         path = urlparse(self.path).path
-        if path == "/services/CheckForUpdates":
+        if path == "/services/CheckForUpdates" and isinstance(self.connection, ssl.SSLSocket):
             with open(PRODUCTS) as f:
                 product = json.load(f).get(str(request.get("ProductId")))
             if product is None:
@@ -62,4 +71,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
 
 if __name__ == "__main__":
-    http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1]) if len(sys.argv) > 1 else 50190), Handler).serve_forever()
+    server = http.server.ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1]) if len(sys.argv) > 1 else 50190), Handler)
+    server.tls = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    server.tls.load_cert_chain(os.path.join(HERE, "alradex.example.pem"), os.path.join(HERE, "key.pem"))
+    server.serve_forever()

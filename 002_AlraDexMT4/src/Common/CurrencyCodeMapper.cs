@@ -21,7 +21,7 @@ namespace AlraDex.MT4.Common
 			// symbol, and later ones are skipped.
 			var map =
 				CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-					.Select(x => new RegionInfo(x.LCID));
+					.Select(x => new RegionInfo(x.Name));
 		
 			SymbolsByCode = new Dictionary<string, string>();
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using SevenZip.Compression.LZMA;
 using SQLite;
@@ -31,12 +32,6 @@ namespace AlraDex.MT4.Common
 		{
 			_jobs = new List<DownloadJob>();
 
-			// Stored ticks in the range go first, so a reload replaces them instead of adding a
-			// second copy. The range runs from fromDateTime up to, not including, midnight after
-			// toDateTime.
-			var deleteRowCount = _con.Execute(@"DELETE FROM Tick WHERE Symbol = ? AND TimeStamp >= ? AND TimeStamp < ?", symbolName, fromDateTime.Ticks, toDateTime.AddDays(1).Ticks);
-			Debug.WriteLine("DELETE=" + deleteRowCount);
-
 			// One job per hour; 1 Mar to 2 Mar gives 48 jobs.
 			for (var clock = fromDateTime; clock < toDateTime.AddDays(1); clock = clock.AddHours(1))
 			{
@@ -57,7 +52,7 @@ namespace AlraDex.MT4.Common
 				var url = "http://www.dukascopy.com/datafeed/" + job.SymbolName + "/" + job.Datetime.Year + "/" + (job.Datetime.Month - 1).ToString("00") + "/" + job.Datetime.Day.ToString("00") + "/" + job.Datetime.Hour.ToString("00") + "h_ticks.bi5";
 				Debug.WriteLine("Remaining=" + itemCount + " Processing " + job + " " + url);
 				job.Ticks = ProcessUrl(job.SymbolName, job.Datetime, url);
-				itemCount--;
+				Interlocked.Decrement(ref itemCount);
 			});
 
 			Debug.WriteLine("SQL will now bulk insert");
@@ -66,9 +61,14 @@ namespace AlraDex.MT4.Common
 
 			foreach (var job in _jobs)
 			{
-				// Null means the download failed or returned nothing, so that hour adds no rows.
+				// Null means the download failed or returned nothing, so that hour adds no rows and
+				// keeps the ticks stored before.
 				if (job.Ticks != null)
 				{
+					// The hour's stored ticks go first, so a reload replaces them instead of adding a
+					// second copy.
+					var deleteRowCount = _con.Execute(@"DELETE FROM Tick WHERE Symbol = ? AND TimeStamp >= ? AND TimeStamp < ?", job.SymbolName, job.Datetime.Ticks, job.Datetime.AddHours(1).Ticks);
+					Debug.WriteLine("DELETE=" + deleteRowCount);
 					// The true flag runs each job's inserts in one transaction.
 					var inserted = _con.InsertAll(job.Ticks, true);
 					total += inserted;
@@ -87,13 +87,13 @@ namespace AlraDex.MT4.Common
 			byte[] compressed;
 
 			// Prices arrive as integers in steps of 0.00001, so 138512 becomes about 1.38512,
-			// within float precision.
-			const float multiplier = 0.00001f; //Multiply all values by this
+			// within float precision; a yen pair, quoted with three decimals, comes in steps of 0.001.
+			var multiplier = symbol.EndsWith("JPY") ? 0.001f : 0.00001f; //Multiply all values by this
 
 			try
 			{
-				var wc = new WebClient();
-				compressed = wc.DownloadData(url);
+				using (var wc = new WebClient())
+					compressed = wc.DownloadData(url);
 			}
 
 			catch (WebException)

@@ -22,9 +22,13 @@ namespace AlraDex.MT4.Common
         OP_SELL = 1,
     }
 
+    /// <summary>
+    /// MQL4's error codes.
+    /// </summary>
     public enum ResponseCode
     {
-        NoError,
+        NoError = 0,
+        Requote = 138,
     }
 }
 

@@ -24,7 +24,7 @@ namespace AlraDex.MT4.Common
             var fname = string.IsNullOrEmpty(filename) ? _filename : filename;
             var fullPath = logFolder + "\\" + fname;
             File.Delete(fullPath);
-            Write("Log Cleared");
+            Write("Log Cleared", filename);
         }
 
         public static void Write(string lines, string filename = "")

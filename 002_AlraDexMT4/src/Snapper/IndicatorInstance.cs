@@ -26,6 +26,7 @@ namespace AlraDex.MT4.Snapper
         private string _screenshotsFilesPath;
         private bool _takeScreenshot;
         private Timer _captureTimer;
+        private Timer _hoverTimer;
 
         private int _corner;
         private string _hostPeriod;
@@ -82,10 +83,10 @@ namespace AlraDex.MT4.Snapper
             ShowImageList();
 
             // Polls the cursor every 200 ms to detect hovering over the corner hot zone.
-            var timer = new Timer();
-            timer.Tick += TimerOnTick;
-            timer.Interval = 200;
-            timer.Enabled = true;
+            _hoverTimer = new Timer();
+            _hoverTimer.Tick += TimerOnTick;
+            _hoverTimer.Interval = 200;
+            _hoverTimer.Enabled = true;
         }
 
         private void ButtonOpenFileExplorerOnClick(object sender, EventArgs eventArgs)
@@ -120,9 +121,15 @@ namespace AlraDex.MT4.Snapper
 
         private void ButtonCloseOnClick(object sender, EventArgs eventArgs)
         {
-            // Shrinking to width 0 re-arms the hover-to-open check.
+            // Shrinking to width 0 re-arms the hover-to-open check. As in OpenContainer, the paint
+            // handler leaves Width alone until the transition completes.
+            _runningTransition = true;
             var transition = new Transition(new TransitionTypes.EaseInEaseOut(200));
             transition.Add(_thumbnailsContainer, "Width", 0);
+            transition.TransitionCompletedEvent += (object o, Transition.Args args) =>
+            {
+                _runningTransition = false;
+            };
             transition.Run();
         }
 
@@ -191,7 +198,10 @@ namespace AlraDex.MT4.Snapper
 
         private void ShowImageList()
         {
-            // Rebuilt from disk on each call, after every capture and delete.
+            // Rebuilt from disk on each call, after every capture and delete; the old thumbnails are
+            // disposed, and with them their tooltips and images.
+            foreach (var old in _thumbnailsContainer.flowLayoutPanel.Controls.Cast<Control>().ToList())
+                old.Dispose();
             _thumbnailsContainer.flowLayoutPanel.Controls.Clear();
 
             try
@@ -241,6 +251,13 @@ namespace AlraDex.MT4.Snapper
                     contextToolTip.AutoPopDelay = 5000;
                     // Tooltip is the filename with underscores as spaces and no extension.
                     contextToolTip.SetToolTip(container.pictureBox, ParseFilename(file.Name));
+                    // The image open in the full-size viewer stays there.
+                    container.Disposed += (sender, args) =>
+                    {
+                        contextToolTip.Dispose();
+                        if (_fullSizeImageContainer == null || _fullSizeImageContainer.IsDisposed || _fullSizeImageContainer.pictureBox.Image != container.pictureBox.Image)
+                            container.pictureBox.Image?.Dispose();
+                    };
                 }
             }
             catch (Exception e)
@@ -328,6 +345,7 @@ namespace AlraDex.MT4.Snapper
                     Logger.Write("Could not save screenshot! " + e.Message);
                 }
 
+                bmp.Dispose();
                 // Runs even when saving failed, so the strip always returns.
                 _takeScreenshot = false;
                 _thumbnailsContainer.Show();
@@ -343,10 +361,13 @@ namespace AlraDex.MT4.Snapper
         }
 
         /// <summary>
-        /// Called when the instance is deregistered; disposing removes the controls from the chart.
+        /// Called when the instance is deregistered; disposing removes the controls from the chart
+        /// and stops the timers.
         /// </summary>
         public void RemoveUI()
         {
+            _hoverTimer.Dispose();
+            _captureTimer.Dispose();
             _thumbnailsContainer.Dispose();
             if (_fullSizeImageContainer != null)
                 _fullSizeImageContainer.Dispose();

@@ -28,7 +28,7 @@ namespace AlraDex.MT4.Snapper
             string filePath = logFolder + "\\" + fileToClear;
             File.Delete(filePath);
             // Written after the delete, so the new file starts with this line.
-            Write("Log Cleared");
+            Write("Log Cleared", filename);
         }
 
         public static void Write(string lines, string filename = "")

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -93,8 +94,10 @@ namespace AlraDex.MT4.Common.Models
         /// <summary>
         /// Discards all bars and recreates the history file, then rebuilds from every stored tick
         /// up to the cutoff. Replay speed is forced to 30 on every start, overriding the default of
-        /// 1.
+        /// 1. Like TransportCommand and BuildBars it holds the chart's lock, so it never runs
+        /// beside a build on the replay timer's thread.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Start(bool replayMode, DateTime buildBarsToDateTime)
         {
             _buildBarsToDateTime = buildBarsToDateTime;
@@ -114,6 +117,7 @@ namespace AlraDex.MT4.Common.Models
             SetDateTime = 4,
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void TransportCommand(TransportCommandValue transportCommand, DateTime? dateTime = null)
         {
             // Transport commands only apply in replay mode; in live mode they are ignored.
@@ -125,14 +129,15 @@ namespace AlraDex.MT4.Common.Models
                 // available tick.
                 Start(true, dateTime ?? DateTime.MaxValue);
             }
-            if (transportCommand == TransportCommandValue.BackBar)
+            // With one bar or none there is no bar to step back to, and the command does nothing.
+            if (transportCommand == TransportCommandValue.BackBar && Bars.Count > 1)
             {
                 // The timer is stopped first so a timer tick cannot rebuild the bar while it is
                 // being removed.
                 StopReplay();
                 Bars.Remove(LiveBar);
                 // After removal the live bar is the previous one, so the cutoff moves back to its
-                // last tick. This step fails if no bars remain.
+                // last tick.
                 _buildBarsToDateTime = LiveBar.LastTickTimeStamp;
                 Mt4Service.RemoveHistoryFileBar(HistoryFolderPath, this);
                 Mt4Service.RefreshCharts(MdiWindowHandle, this);
@@ -160,47 +165,53 @@ namespace AlraDex.MT4.Common.Models
         }
 
         /// <summary>
-        /// The flag drops reentrant calls, such as a timer tick arriving while a build runs; it is
-        /// a plain bool, not a lock.
+        /// The chart's lock keeps one build at a time, and a timer tick that comes while a build or
+        /// a transport command holds it is dropped. The flag drops reentrant calls on the same
+        /// thread, and is cleared however the build ends.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void BuildBars(bool closeLastBar)
         {
             if (buildingBars) return;
             Logger.Write("BuildBars Start");
             buildingBars = true;
+            try
+            {
+                // skip if no ticks
+                if (!Symbol.Ticks.Any())
+                {
+                    buildingBars = false;
+                    return;
+                }
+                // Only ticks after the last bar's final tick are taken, so a rebuild continues from
+                // where the previous one stopped instead of adding ticks twice.
+                var lastTickTimeStamp = Bars.Any() ? Bars.Last().LastTickTimeStamp : DateTime.MinValue;
+                // In replay mode the cutoff hides future ticks; a forward step lifts it so the next
+                // bar can close.
+                var ticks = Symbol.Ticks.Where(t => t.TimeStamp > lastTickTimeStamp && t.TimeStamp <= ((IsReplayMode && !closeLastBar) ? BuildBarsToDateTime : DateTime.MaxValue)).ToList();
 
-            // skip if no ticks
-            if (!Symbol.Ticks.Any())
+                // skip if no new ticks
+                if (!ticks.Any())
+                {
+                    buildingBars = false;
+                    return;
+                }
+                PreviousTickAdded = LastTickAdded;
+                // Exactly one builder runs for the chart type; an unknown type builds nothing, but the
+                // history file is still written and the charts refreshed.
+                if (ChartType == ChartType.Time) LastTickAdded = TimePeriod(ticks, closeLastBar);
+                if (ChartType == ChartType.Range) LastTickAdded = Range(ticks, closeLastBar);
+                if (ChartType == ChartType.Renko) LastTickAdded = Renko(ticks, closeLastBar);
+                if (ChartType == ChartType.TickVolume) LastTickAdded = TickVolume(ticks, closeLastBar);
+
+                OnPropertyChanged(BarsChangedEvent);
+                Mt4Service.WriteHistoryFileBars(HistoryFolderPath, this);
+                Mt4Service.RefreshCharts(MdiWindowHandle, this);
+            }
+            finally
             {
                 buildingBars = false;
-                return;
             }
-            // Only ticks after the last bar's final tick are taken, so a rebuild continues from
-            // where the previous one stopped instead of adding ticks twice.
-            var lastTickTimeStamp = Bars.Any() ? Bars.Last().LastTickTimeStamp : DateTime.MinValue;
-            // In replay mode the cutoff hides future ticks; a forward step lifts it so the next
-            // bar can close.
-            var ticks = Symbol.Ticks.Where(t => t.TimeStamp > lastTickTimeStamp && t.TimeStamp <= ((IsReplayMode && !closeLastBar) ? BuildBarsToDateTime : DateTime.MaxValue)).ToList();
-
-            // skip if no new ticks
-            if (!ticks.Any())
-            {
-                buildingBars = false;
-                return;
-            }
-            PreviousTickAdded = LastTickAdded;
-            // Exactly one builder runs for the chart type; an unknown type builds nothing, but the
-            // history file is still written and the charts refreshed.
-            if (ChartType == ChartType.Time) LastTickAdded = TimePeriod(ticks, closeLastBar);
-            if (ChartType == ChartType.Range) LastTickAdded = Range(ticks, closeLastBar);
-            if (ChartType == ChartType.Renko) LastTickAdded = Renko(ticks, closeLastBar);
-            if (ChartType == ChartType.TickVolume) LastTickAdded = TickVolume(ticks, closeLastBar);
-
-            OnPropertyChanged(BarsChangedEvent);
-            Mt4Service.WriteHistoryFileBars(HistoryFolderPath, this);
-            Mt4Service.RefreshCharts(MdiWindowHandle, this);
-           
-            buildingBars = false;
             Logger.Write("BuildBars End");
         }
 
@@ -211,7 +222,11 @@ namespace AlraDex.MT4.Common.Models
             // Each 100 ms tick advances replay time by interval × speed; at speed 30 that is 3
             // seconds of market time per tick.
             _buildBarsToDateTime = BuildBarsToDateTime.AddMilliseconds(interval * ReplaySpeed);
-            BuildBarsAsync();
+            // Start, TransportCommand and BuildBars lock the chart itself (MethodImplOptions.Synchronized);
+            // a tick that finds it locked is dropped, and the next one builds its ticks.
+            if (!Monitor.TryEnter(this)) return;
+            try { BuildBarsAsync(); }
+            finally { Monitor.Exit(this); }
         }
 
         internal Tick TimePeriod(List<Tick> ticks, bool exitAtFirstCloseBar)
@@ -268,9 +283,9 @@ namespace AlraDex.MT4.Common.Models
                 {
                     // With a size of 1 or less the live bar is never updated, and each tick closes
                     // its bar straight away.
-                    if (TickVolumeSize > 1) UpdateLiveBar(tick);
                     if (exitAtFirstCloseBar && Bars.Count() > barCount) { break; }
                     if (LiveBar.Volume >= TickVolumeSize) AddBar(tick);
+                    else UpdateLiveBar(tick);
                 }
                 else
                 {
@@ -298,14 +313,14 @@ namespace AlraDex.MT4.Common.Models
                         // Returning here leaves the live bar closed at the boundary without opening
                         // a new one.
                         if (exitAtFirstCloseBar && Bars.Count() > barCount) { return lastTick; }
-                        AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
+                        AddBar(LiveBar.Close, 0, tick.TimeStamp);
                     }
                     while (tick.Bid <= LiveBar.High - RangeSize)
                     {
                         LiveBar.Close = LiveBar.High - RangeSize;
                         LiveBar.Low = LiveBar.Close;
                         if (exitAtFirstCloseBar && Bars.Count() > barCount) { return lastTick; }
-                        AddBar(LiveBar.Close, tick.Volume, tick.TimeStamp);
+                        AddBar(LiveBar.Close, 0, tick.TimeStamp);
                     }
                     if (tick.Bid > LiveBar.High) LiveBar.High = tick.Bid;
                     if (tick.Bid < LiveBar.Low) LiveBar.Low = tick.Bid;

@@ -119,23 +119,43 @@ namespace AlraDex.MT4.Common.Models
             Bid = bid;
             Ask = ask;
 
-            //check stops
+            //check stops; a stop loss or take profit of zero is not set
             if ((IsBuy && Bid <= StopLoss) ||
-                (IsSell && Ask >= StopLoss))
+                (IsSell && StopLoss != 0 && Ask >= StopLoss))
                 CloseTransaction("Stop loss hit");
 
             // Mirrors the stop-loss check: buys test Bid, sells test Ask.
-            if ((IsBuy && Bid >= TakeProfit) ||
+            if ((IsBuy && TakeProfit != 0 && Bid >= TakeProfit) ||
                 IsSell && Ask <= TakeProfit)
                 CloseTransaction("Take profit hit");
         }
 
         /// <summary>
         /// Closes at the current Bid for buys or Ask for sells. Amount is frozen from Profit at
-        /// that moment, and the response always reports NoError.
+        /// that moment, and the response reports NoError. A price of zero takes the market; a
+        /// price further than slippage points from it is refused as a requote, and the
+        /// transaction stays open. Lots of zero close it all; fewer lots than LotSize close only
+        /// those, and the rest stays open as a new transaction, whose Parent is this one, given
+        /// back in the response.
         /// </summary>
         public OrderCloseResponse CloseTransaction(string closingComment, double lots = 0, double price = 0, int slippage = 0)
         {
+            if (price != 0 && Math.Abs(price - (IsBuy ? Bid : Ask)) > slippage * Symbol.Point)
+                return new OrderCloseResponse { ResponseCode = ResponseCode.Requote, ResponseMessage = "Requote" };
+            Transaction rest = null;
+            if (lots != 0 && lots < LotSize)
+            {
+                rest = (Transaction)MemberwiseClone();
+                rest.LotSize = LotSize - lots;
+                rest.Parent = this;
+                // Commission and swap are shared out by lots.
+                rest.Commission = Commission * rest.LotSize / LotSize;
+                rest.Swap = Swap * rest.LotSize / LotSize;
+                Commission -= rest.Commission;
+                Swap -= rest.Swap;
+                LotSize = lots;
+            }
+
             //close
             ClosePrice = IsBuy ? Bid : Ask;
             CloseDateTime = _accountDateTime;
@@ -146,7 +166,8 @@ namespace AlraDex.MT4.Common.Models
             var response = new OrderCloseResponse
             {
                 ResponseCode = ResponseCode.NoError,
-                ResponseMessage = "OK"
+                ResponseMessage = "OK",
+                Transaction = rest
             };
             return response;
         }

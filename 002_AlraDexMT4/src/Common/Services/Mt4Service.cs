@@ -91,7 +91,7 @@ namespace AlraDex.MT4.Common.Services
         {
             lock (messageStack)
             {
-                if (messageStack.Messages.Any(m => m.Type == type && m.Value == value))
+                if (messageStack.Messages.Any(m => m.HostFrameHandle == hostFrameHandle && m.Type == type && m.Value == value))
                     return;
 
                 messageStack.Messages.Add(new Message()

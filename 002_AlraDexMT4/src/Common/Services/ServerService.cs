@@ -56,7 +56,7 @@ namespace AlraDex.MT4.Common.Services
             
             await Task.Delay(5000);
 
-            var checkForUpdatesResponse = new CheckForUpdatesResponseModel();
+            CheckForUpdatesResponseModel checkForUpdatesResponse = null;
 
             try
             {
@@ -68,7 +68,7 @@ namespace AlraDex.MT4.Common.Services
 
                 using (HttpClient client = new HttpClient())
                 {
-                    client.BaseAddress = new Uri("http://alradex.example");
+                    client.BaseAddress = new Uri("https://alradex.example");
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -82,7 +82,7 @@ namespace AlraDex.MT4.Common.Services
                     }
                     else
                     {
-                        return new CheckForUpdatesResponseModel();
+                        return null;
                     }
                 }
             }

@@ -1,7 +1,7 @@
 namespace AlraDex.Website.Services.Common
 {
     /// <summary>
-    /// None is the zero value, so the empty response of a failed call never reads as an update.
+    /// None is the zero value, so a response without a code never reads as an update.
     /// </summary>
     public enum ServerServiceResponseCode
     {
