@@ -20,13 +20,17 @@ deps:
 stubs/user32/libuser32.so: stubs/user32/user32.c
 	gcc -shared -fPIC -O2 -Wall -o $@ $< -lX11 -lpthread
 
-# The web service stand-in's certificate for the update address, trusted by Mono for this user.
-stubs/webservice/alradex.example.pem:
+CERT = stubs/webservice/alradex.example.pem
+TRUST = $${XDG_CONFIG_HOME:-$$HOME/.config}/.mono/new-certs/Trust
+
+# The web service stand-in's certificate for the update address. The build adds it to this user's
+# Mono trust store under its subject hash, beside what the store holds.
+$(CERT):
 	openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=alradex.example \
 	  -addext subjectAltName=DNS:alradex.example -keyout stubs/webservice/key.pem -out $@
 
-build: deps stubs/user32/libuser32.so stubs/webservice/alradex.example.pem
-	cert-sync --user stubs/webservice/alradex.example.pem >/dev/null
+build: deps stubs/user32/libuser32.so $(CERT)
+	mkdir -p $(TRUST) && cp $(CERT) $(TRUST)/$$(openssl x509 -noout -subject_hash -in $(CERT)).0
 	dotnet build AlraDex.slnx
 
 test: build
@@ -44,5 +48,5 @@ chart-example: build
 datafeed:
 	python3 stubs/datafeed/datafeed.py examples/ticks.csv $(DATAFEED_PORT)
 
-webservice: stubs/webservice/alradex.example.pem
+webservice: $(CERT)
 	python3 stubs/webservice/webservice.py
