@@ -179,10 +179,7 @@ namespace AlraDex.MT4.Common.Models
             {
                 // skip if no ticks
                 if (!Symbol.Ticks.Any())
-                {
-                    buildingBars = false;
                     return;
-                }
                 // Only ticks after the last bar's final tick are taken, so a rebuild continues from
                 // where the previous one stopped instead of adding ticks twice.
                 var lastTickTimeStamp = Bars.Any() ? Bars.Last().LastTickTimeStamp : DateTime.MinValue;
@@ -192,10 +189,7 @@ namespace AlraDex.MT4.Common.Models
 
                 // skip if no new ticks
                 if (!ticks.Any())
-                {
-                    buildingBars = false;
                     return;
-                }
                 PreviousTickAdded = LastTickAdded;
                 // Exactly one builder runs for the chart type; an unknown type builds nothing, but the
                 // history file is still written and the charts refreshed.
