@@ -16,7 +16,7 @@ namespace AlraDex.MT4.Common
     public class CommonBase
     {
         private IntPtr _mdiWindowHandle;
-        private IntPtr _applicaitonWindowHandle;
+        private IntPtr _applicationWindowHandle;
         private IntPtr _controllerHostWindowHandle;
         private IntPtr _controllerHostFrameHandle;
 
@@ -40,7 +40,7 @@ namespace AlraDex.MT4.Common
         {
             get
             {
-                return this._applicaitonWindowHandle;
+                return this._applicationWindowHandle;
             }
         }
         public IntPtr ControllerHostWindowHandle
@@ -63,8 +63,8 @@ namespace AlraDex.MT4.Common
                 Logger.Write("Setting HostFrameHandle");
                 this._controllerHostFrameHandle = value;
                 Logger.Write("hostFrameHandle=" + this._controllerHostFrameHandle.ToString("x"));
-                this._applicaitonWindowHandle = WindowsApiService.GetAncestor(this._controllerHostFrameHandle, WindowsApiService.GetAncestorFlags.GetRoot);
-                Logger.Write("applicationWindowHandle=" + this._applicaitonWindowHandle.ToString("x"));
+                this._applicationWindowHandle = WindowsApiService.GetAncestor(this._controllerHostFrameHandle, WindowsApiService.GetAncestorFlags.GetRoot);
+                Logger.Write("applicationWindowHandle=" + this._applicationWindowHandle.ToString("x"));
                 this._controllerHostWindowHandle = WindowsApiService.GetAncestor(this._controllerHostFrameHandle, WindowsApiService.GetAncestorFlags.GetParent);
                 Logger.Write("hostWindowHandle=" + this._controllerHostWindowHandle.ToString("x"));
                 // This must run after the host window handle is set, because the MDI handle is
