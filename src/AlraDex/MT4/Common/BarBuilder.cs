@@ -44,7 +44,7 @@ namespace AlraDex.MT4.Common
 
             // The key drops seconds and milliseconds, then rolls back to a multiple of the period
             // counted from midnight. With period 15, 10:37:45 gives 10:30.
-            var x = sourceBars.GroupBy(t => t.StartTime.AddMilliseconds(-(t.StartTime.Millisecond + (1000 * t.StartTime.Second))).AddMinutes(-((t.StartTime.Hour * 60 + t.StartTime.Minute) % minutePeriod)))
+            return sourceBars.GroupBy(t => t.StartTime.AddMilliseconds(-(t.StartTime.Millisecond + (1000 * t.StartTime.Second))).AddMinutes(-((t.StartTime.Hour * 60 + t.StartTime.Minute) % minutePeriod)))
                 .Select(g => new Bar()
                 {
 
@@ -56,8 +56,7 @@ namespace AlraDex.MT4.Common
                     Low = g.Min(t => t.Low),
                     Open = g.First().Open,
                     Close = g.Last().Close
-                });
-            return x.ToList();
+                }).ToList();
 
         }
 

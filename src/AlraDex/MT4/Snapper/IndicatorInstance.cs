@@ -147,11 +147,10 @@ namespace AlraDex.MT4.Snapper
             {
                 _lastX = lpPoint.X;
                 _lastY = lpPoint.Y;
-                var screenCoords = new Point(lpPoint.X, lpPoint.Y);
 
                 //bottom left
-                if ((_corner == 1 && _thumbnailsContainer.Width == 0 && screenCoords.X < 20 && screenCoords.Y > rect.Height - 50) ||
-                    (_corner == 0 && _thumbnailsContainer.Width == 0 && screenCoords.X < 20 && screenCoords.Y < 50)) //top left
+                if ((_corner == 1 && _thumbnailsContainer.Width == 0 && lpPoint.X < 20 && lpPoint.Y > rect.Height - 50) ||
+                    (_corner == 0 && _thumbnailsContainer.Width == 0 && lpPoint.X < 20 && lpPoint.Y < 50)) //top left
                 {
                     OpenContainer();
                 }

@@ -20,8 +20,7 @@ namespace AlraDex.MT4.Common.Services
         public async void CheckForUpdates(int productId, double installedVersionNumber)
         {
             Logger.Write("CheckForUpdate STARTING.. installed version=" + installedVersionNumber, "");
-            var r = await this.CheckForUpdatesAsync(productId, installedVersionNumber);
-            var result = r;
+            var result = await this.CheckForUpdatesAsync(productId, installedVersionNumber);
             if (result == null)
             {
                 Logger.Write("CheckForUpdate failed", "");
