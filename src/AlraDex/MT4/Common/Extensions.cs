@@ -60,10 +60,10 @@ namespace AlraDex.MT4.Common
 		public static Color Lerp(this Color colour, Color to, float amount)
 		{
 			// start colours as lerp-able floats
-			float sr = (float)colour.R, sg = (float)colour.G, sb = (float)colour.B;
+			float sr = colour.R, sg = colour.G, sb = colour.B;
 
 			// end colours as lerp-able floats
-			float er = (float)to.R, eg = (float)to.G, eb = (float)to.B;
+			float er = to.R, eg = to.G, eb = to.B;
 
 			// lerp the colours to get the difference
 			byte r = (byte)Lerp(sr, er, amount),
