@@ -35,8 +35,8 @@ namespace AlraDex.MT4.Common
             List<Bar> fifteenMinuteStandardBars = BuildStandardBarsForPeriod(fiveMinuteStandardBars, 15);
             List<Bar> thirtyMinuteStandardBars = BuildStandardBarsForPeriod(fifteenMinuteStandardBars, 30);
             List<Bar> sixtyMinuteStandardBars = BuildStandardBarsForPeriod(thirtyMinuteStandardBars, 60);
-            List<Bar> fourHourMinuteStandardBars = BuildStandardBarsForPeriod(thirtyMinuteStandardBars, 240);
-            List<Bar> dailyMinuteStandardBars = BuildStandardBarsForPeriod(thirtyMinuteStandardBars, 1440);
+            List<Bar> fourHourStandardBars = BuildStandardBarsForPeriod(thirtyMinuteStandardBars, 240);
+            List<Bar> dailyStandardBars = BuildStandardBarsForPeriod(thirtyMinuteStandardBars, 1440);
         }
 
         private List<Bar> BuildStandardBarsForPeriod(List<Bar> sourceBars, int minutePeriod)
